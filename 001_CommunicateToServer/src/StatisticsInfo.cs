@@ -41,7 +41,7 @@ namespace CommunicateToServer
             string result;
             // Reports only when the last report falls on another calendar day, so at most once per
             // day while the server answers "ok".
-            if ((DateTime.Today - dtLST).Days != 0)
+            if ((DateTime.Today - dtLST.Date).Days != 0)
             {
                 result = GetPage.GetGetPage(config.OfficialSite + "/si.ashx?method=2&softid=" + SoftID + "&checkcode=" + Common.DataEncrypt.DESEncode(SoftID), 10000);
                 if (result == "ok")
