@@ -118,7 +118,7 @@ namespace Novel
 				string bmpath = "/" + novel.Name + "_" + novel.ID.ToString() + i + ".bookmark";
 				// The counter is appended straight after the ID. For ID 5 with counter 1 the file
 				// becomes "_51.bookmark".
-				while(File.Exists(Tool.RootPath + bmpath))
+				while(File.Exists(Tool.RootPath + "bookmark" + bmpath))
 				{ 
 					i = (Tool.Cint(i) + 1).ToString();
 					bmpath = "/" + novel.Name + "_" + novel.ID.ToString() + i + ".bookmark";
@@ -140,8 +140,9 @@ namespace Novel
 			if(BookmarkPath=="")
 				return;
 			// A leading "/" marks a path relative to the bookmark folder. The property is
-			// overwritten with the full path, so later calls skip this step.
-			if(BookmarkPath.Substring(0,1)=="/")
+			// overwritten with the full path, which later calls recognise by Tool.RootPath, since
+			// a full path may start with "/" as well.
+			if(BookmarkPath.Substring(0,1)=="/" && !BookmarkPath.StartsWith(Tool.RootPath))
 				BookmarkPath = Tool.RootPath + "bookmark" + BookmarkPath;
 			if(File.Exists(BookmarkPath))
 			{
@@ -186,7 +187,7 @@ namespace Novel
         /// </summary>
 		public void Update()
 		{
-			if(BookmarkPath.Substring(0,1)=="/")
+			if(BookmarkPath.Substring(0,1)=="/" && !BookmarkPath.StartsWith(Tool.RootPath))
 				BookmarkPath = Tool.RootPath + "bookmark" + BookmarkPath;
 			string dir = "";
 			if(BookmarkPath.LastIndexOf("/")>-1)
