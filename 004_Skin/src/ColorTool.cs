@@ -344,12 +344,11 @@ namespace Skin
                 Tool.Reverser<GetColor> comparer = new Tool.Reverser<GetColor>( ( new GetColor( ) ).GetType( ), "Count", Tool.ReverserInfo.Direction.DESC );
                 list.Sort( comparer );
 
-                // A single bucket is returned as is; with more, the second most frequent is
-                // returned, not the first.
+                // A single bucket is returned as is; with more, the most frequent is returned.
                 if ( list.Count == 1 )
                     return list[ 0 ].Color;
                 if ( list.Count > 0 )
-                    return list[ 1 ].Color;
+                    return list[ 0 ].Color;
             }
 
             // The default is used when the file is missing or every sample was skipped, as for
@@ -360,8 +359,8 @@ namespace Skin
         public static bool IsDarkColor( string path, int checkHeight )
         {
             FileInfo file = new FileInfo( path );
-            // Only the top 20 rows are checked.
-            int height = 20;
+            // Only the top checkHeight rows are checked.
+            int height = checkHeight;
 
             if ( file.Exists )
             {
@@ -372,8 +371,8 @@ namespace Skin
                 Bitmap bitmap = ( Bitmap )Image.FromStream( fs );
                 fs.Close( );
 
-                // About 10 columns and every second row: a 500 px wide picture gives x = 0, 50 ..
-                // 450 and y = 0, 2 .. 18, which is 100 samples.
+                // About 10 columns and 10 rows: a 500 px wide picture with a checkHeight of 20
+                // gives x = 0, 50 .. 450 and y = 0, 2 .. 18, which is 100 samples.
                 int wStep = bitmap.Width / 10;
                 int hStep = height / 10;
 
@@ -384,7 +383,7 @@ namespace Skin
 
                 for ( int x = 0; x < bitmap.Width; x += wStep )
                 {
-                    // The y < bitmap.Height test keeps pictures shorter than 20 px in range.
+                    // The y < bitmap.Height test keeps pictures shorter than checkHeight in range.
                     for ( int y = 0; y < height && y < bitmap.Height; y += hStep )
                     {
                         Color clr = bitmap.GetPixel( x, y );

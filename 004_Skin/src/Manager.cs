@@ -41,9 +41,9 @@ namespace Skin
                 // Folders without config.xml are not skins and are skipped.
                 if ( File.Exists( Tool.CombinePath( path, "config.xml" ) ) )
                 {
-                    // The ID keeps the leading backslash: a folder ending in \skin\blue gives
-                    // \blue.
-                    string skinID = path.Substring( path.LastIndexOf( '\\' ) );
+                    // The ID keeps the leading separator: a folder ending in /skin/blue gives
+                    // /blue.
+                    string skinID = path.Substring( path.LastIndexOf( Path.DirectorySeparatorChar ) );
 
                     SkinParam param = new SkinParam( );
 
