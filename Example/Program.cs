@@ -31,7 +31,8 @@ namespace Example
             Novel.Novel novel = new Novel.Novel { NovelClass = classID, Name = name, FilePath = filePath, Bookmark = "" };
             int novelID;
             bool added = novel.Add(out novelID);
-            Console.WriteLine(added ? "Novel added: " + novelID : "Novel already in the library: " + Novel.Novel.GetIDByFilePath(filePath));
+            novel.ID = Novel.Novel.GetIDByFilePath(filePath);
+            Console.WriteLine((added ? "Novel added: " : "Novel already in the library: ") + novel.ID);
             Console.WriteLine("Categories:");
             foreach (DataRow row in Novel.NovelClass.List().Rows)
                 Console.WriteLine("  " + row["id"] + " " + row["name"]);
@@ -39,7 +40,6 @@ namespace Example
             foreach (DataRow row in Novel.Novel.List(0).Rows)
                 Console.WriteLine("  " + row["id"] + " " + row["name"] + " (category " + row["novelClass"] + ") " + row["filePath"]);
 
-            novel.ID = Novel.Novel.GetIDByFilePath(filePath);
             Novel.Bookmark bookmark = new Novel.Bookmark { NovelID = novel.ID };
             string err = "";
             bool saved = bookmark.NewBookmark() && bookmark.AddBookmarkItem(ref err, new Novel.Bookmark.BookmarkItem { Name = "Chapter 1", LastReadPosition = 100, Time = DateTime.Now, Depict = "The <first> page" });

@@ -95,6 +95,11 @@ public class NovelTests
         Assert.Empty(Novel.Novel.List(c1).Rows);
     }
 
+    static DataRow Task(int id)
+    {
+        return SqliteHelper.ExecuteDataRow("select * from T_DownloadTask where id=@id", new SQLiteParameter("@id", id));
+    }
+
     [Fact]
     public void DownloadTaskGoesThroughItsStates()
     {
@@ -109,19 +114,19 @@ public class NovelTests
         Assert.True(DownloadTask.UpdateSize(id, 5000000000L));
         Assert.True(DownloadTask.UpdateFileName(id, "a.txt"));
         Assert.True(new DownloadTask().ToDustbin(id, true));
-        DataRow row = SqliteHelper.ExecuteDataRow("select * from T_DownloadTask where id=@id", new SQLiteParameter("@id", id));
+        DataRow row = Task(id);
         Assert.Equal(42.5, Convert.ToDouble(row["percent"]));
         Assert.Equal(5000000000L, Convert.ToInt64(row["size"]));
         Assert.Equal(true, row["isDeleted"]);
 
         Assert.True(DownloadTask.IsFinished(id, "a2.txt", true, 400));
         Assert.Equal(2, DownloadTask.List(1).Rows.Count);
-        row = SqliteHelper.ExecuteDataRow("select * from T_DownloadTask where id=@id", new SQLiteParameter("@id", id));
+        row = Task(id);
         Assert.Equal("a2.txt", row["fileName"]);
         Assert.IsType<DateTime>(row["finishedTime"]);
 
         Assert.True(DownloadTask.DownloadAgain(id));
-        row = SqliteHelper.ExecuteDataRow("select * from T_DownloadTask where id=@id", new SQLiteParameter("@id", id));
+        row = Task(id);
         Assert.Equal(false, row["isFinished"]);
         Assert.Equal(false, row["isDeleted"]);
         Assert.Equal(DBNull.Value, row["finishedTime"]);

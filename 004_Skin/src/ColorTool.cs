@@ -344,9 +344,7 @@ namespace Skin
                 Tool.Reverser<GetColor> comparer = new Tool.Reverser<GetColor>( ( new GetColor( ) ).GetType( ), "Count", Tool.ReverserInfo.Direction.DESC );
                 list.Sort( comparer );
 
-                // A single bucket is returned as is; with more, the most frequent is returned.
-                if ( list.Count == 1 )
-                    return list[ 0 ].Color;
+                // The most frequent bucket is returned.
                 if ( list.Count > 0 )
                     return list[ 0 ].Color;
             }
