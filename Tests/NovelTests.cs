@@ -171,7 +171,7 @@ public class NovelTests
         Novel.Bookmark bookmark = new Novel.Bookmark { NovelID = id };
         Assert.True(bookmark.NewBookmark());
         string err = "";
-        Assert.True(bookmark.AddBookmarkItem(ref err, Item("first", 10, "<p>one & two</p>")));
+        Assert.True(bookmark.AddBookmarkItem(ref err, Item("first & <one>", 10, "<p>one & two</p>")));
         Assert.True(bookmark.AddBookmarkItem(ref err, Item("second", 20, "")));
 
         Novel.Novel novel = new Novel.Novel { ID = id };
@@ -181,12 +181,16 @@ public class NovelTests
         loaded.Load();
         Assert.Equal(2, loaded.Bookmarks.Count);
         Novel.Bookmark.BookmarkItem first = loaded.GetBookmarkItem(loaded.Bookmarks[0].ID);
-        Assert.Equal("first", first.Name);
+        Assert.Equal("first & <one>", first.Name);
         Assert.Equal(10, first.LastReadPosition);
         Assert.Equal("<p>one & two</p>", first.Depict);
         Assert.True((DateTime.Now - first.Time).TotalMinutes < 1);
         Assert.Equal(20, loaded.Bookmarks[1].LastReadPosition);
         Assert.Null(loaded.GetBookmarkItem("none"));
+        // IDs stay the same when a later item is added and the file is written again.
+        Assert.True(bookmark.AddBookmarkItem(ref err, Item("third", 30, "")));
+        loaded.Load();
+        Assert.Equal("first & <one>", loaded.GetBookmarkItem(first.ID).Name);
 
         // A new bookmark file for the same novel does not reuse the old one.
         Assert.True(new Novel.Bookmark { NovelID = id }.NewBookmark());
@@ -213,5 +217,13 @@ public class NovelTests
         Assert.False(new Novel.Bookmark { NovelID = id }.AddBookmarkItem(ref err, Item("x", 1, "")));
         Assert.NotEqual("", err);
         Assert.False(new Novel.Bookmark { NovelID = id + 1 }.AddBookmarkItem(ref err, Item("x", 1, "")));
+
+        // A file that can't be read whole is not written over.
+        string broken = "<Bookmarks><BookmarkItem><ID>1</ID><Name>n</Name><LastReadPosition>1</LastReadPosition><Time></Time><Depict>d</Depict></BookmarkItem><BookmarkItem><ID>2</ID></BookmarkItem></Bookmarks>";
+        Directory.CreateDirectory(Tool.RootPath + "bookmark");
+        File.WriteAllText(Tool.RootPath + "bookmark/broken.bookmark", broken);
+        Assert.True(Novel.Novel.UpdateBookmark(id, "/broken.bookmark"));
+        Assert.False(new Novel.Bookmark { NovelID = id }.AddBookmarkItem(ref err, Item("x", 1, "")));
+        Assert.Equal(broken, File.ReadAllText(Tool.RootPath + "bookmark/broken.bookmark"));
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Text;
 using System.IO;
+using System.Security;
 using Common;
 
 namespace Novel
@@ -83,9 +84,9 @@ namespace Novel
 			{
 				BookmarkPath = novel.Bookmark;
 				Load();
-				// Bookmarks is null here only when Load found no file to read.
+				// Bookmarks is null here only when Load found no file to read or could not read it.
 				if(Bookmarks==null)
-					err = "书签文件不存在";
+					err = "书签文件不存在或无法读取";
 				else
 				{
 					Bookmarks.Add(bookmarkItem);
@@ -146,9 +147,9 @@ namespace Novel
 				BookmarkPath = Tool.RootPath + "bookmark" + BookmarkPath;
 			if(File.Exists(BookmarkPath))
 			{
-				// The list is replaced before parsing. A parse error is swallowed and keeps the
-				// items read so far. An empty path or a missing file leaves Bookmarks unchanged,
-				// which stays null if it was never set.
+				// The list is replaced before parsing. A parse error leaves Bookmarks null, so
+				// the file is not written over with the items read so far. An empty path or a
+				// missing file leaves Bookmarks unchanged, which stays null if it was never set.
 				Bookmarks = new List<BookmarkItem>();
 				try
 				{
@@ -175,7 +176,9 @@ namespace Novel
 					}
 				}
 				catch
-				{}
+				{
+					Bookmarks = null;
+				}
 			}
 			else
 			{	
@@ -201,21 +204,23 @@ namespace Novel
 			foreach(BookmarkItem bi in Bookmarks)
 			{
 				bookmark.Append("<BookmarkItem>\r\n");
-				// A fresh GUID is written for every item on each save, so IDs obtained from an
-				// earlier Load no longer match after Update.
-				bookmark.Append("<ID>"+System.Guid.NewGuid().ToString()+"</ID>\r\n");
-				bookmark.Append("<Name>" + bi.Name + "</Name>\r\n");
+				// An item keeps its ID, so IDs obtained from an earlier Load still match after
+				// Update; only an item without one gets a fresh GUID.
+				if(string.IsNullOrEmpty(bi.ID))
+					bi.ID = System.Guid.NewGuid().ToString();
+				bookmark.Append("<ID>" + SecurityElement.Escape(bi.ID) + "</ID>\r\n");
+				bookmark.Append("<Name>" + SecurityElement.Escape(bi.Name) + "</Name>\r\n");
 				bookmark.Append("<LastReadPosition>" + bi.LastReadPosition + "</LastReadPosition>\r\n");			
 				bookmark.Append("<Time>" + bi.Time + "</Time>\r\n");			
-				// The description is wrapped in CDATA so it can hold markup characters.
-				bookmark.Append("<Depict><![CDATA[" + bi.Depict + "]]></Depict>\r\n");			
+				// The description is wrapped in CDATA so it can hold markup characters; a "]]>" in
+				// it is split over two CDATA sections.
+				bookmark.Append("<Depict><![CDATA[" + Tool.CStr(bi.Depict).Replace("]]>", "]]]]><![CDATA[>") + "]]></Depict>\r\n");			
 				bookmark.Append("</BookmarkItem>\r\n");			
 			}
 			bookmark.Append("</Bookmarks>");
 			FileStream fs = new FileStream(BookmarkPath, FileMode.Create, FileAccess.Write);
-			StreamWriter sw = new StreamWriter(fs);	
-			sw.Write(bookmark.ToString());
-			sw.Close();
+			using(StreamWriter sw = new StreamWriter(fs))
+				sw.Write(bookmark.ToString());
 		}
 	}
 }
