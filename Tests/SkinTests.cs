@@ -20,7 +20,7 @@ public class SkinTests : IDisposable
 
     static SkinParam Skin(string id, string path, Color main)
     {
-        return new SkinParam { SkinID = id, Name = "name " + id, SkinPath = Tool.RootPath + path, MainColor = main, SmallImage = "", BackgroundImage = "" };
+        return new SkinParam { SkinID = id, Name = "name & <" + id + ">", SkinPath = Tool.RootPath + path, MainColor = main, SmallImage = "", BackgroundImage = "" };
     }
 
     void Draw(Color background, params object[] rects)
@@ -35,6 +35,12 @@ public class SkinTests : IDisposable
         }
     }
 
+    // Another reader that lets others only read the file.
+    static FileStream OpenForReading(string path)
+    {
+        return new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
+    }
+
     [Fact]
     public void ManagerListsSavesAndDeletesSkins()
     {
@@ -46,7 +52,7 @@ public class SkinTests : IDisposable
         Assert.Equal(3, skins.Count);
         Assert.Contains(skins, s => s.SkinID == "default");
         SkinParam t1 = skins.Find(s => s.SkinID == "t1");
-        Assert.Equal("name t1", t1.Name);
+        Assert.Equal("name & <t1>", t1.Name);
         Assert.Equal(Color.FromArgb(10, 20, 30).ToArgb(), t1.MainColor.ToArgb());
         Assert.Equal(Color.FromArgb(200, 100, 0).ToArgb(), skins.Find(s => s.SkinID == "t2").MainColor.ToArgb());
 
@@ -66,6 +72,12 @@ public class SkinTests : IDisposable
         Assert.Equal("default", shipped.SkinID);
         Assert.Equal("Default", shipped.Name);
         Assert.Equal(Color.FromArgb(133, 206, 243).ToArgb(), shipped.MainColor.ToArgb());
+        using (OpenForReading(Tool.RootPath + "skin/default/config.xml"))
+        {
+            SkinParam read = new SkinParam();
+            read.Load("default");
+            Assert.Equal("Default", read.Name);
+        }
 
         SkinParam.Reload("default", Color.FromArgb(128, 128, 128));
         Assert.Equal(Color.FromArgb(222, 222, 222).ToArgb(), shipped.Group1DarkColor.ToArgb());
@@ -86,6 +98,7 @@ public class SkinTests : IDisposable
         Assert.Equal(new ColorTool.RGB(255, 128, 0), ColorTool.HSBtoRGB(30, 1, 1));
         Assert.Equal(new ColorTool.RGB(0, 128, 255), ColorTool.HSBtoRGB(210, 1, 1));
         Assert.Equal(new ColorTool.RGB(51, 51, 51), ColorTool.HSBtoRGB(100, 0, 0.2));
+        Assert.Equal(new ColorTool.RGB(255, 0, 0), ColorTool.HSBtoRGB(360, 1, 1));
     }
 
     [Fact]
@@ -94,6 +107,8 @@ public class SkinTests : IDisposable
         Color main = Color.FromArgb(200, 50, 50), other = Color.FromArgb(50, 50, 200);
         Draw(Color.Black, main, new Rectangle(15, 15, 70, 70), other, new Rectangle(20, 20, 25, 25), Color.White, new Rectangle(50, 50, 30, 30));
         Assert.Equal(main.ToArgb(), ColorTool.GetMainColorByFilePath(picture).ToArgb());
+        using (OpenForReading(picture))
+            Assert.Equal(main.ToArgb(), ColorTool.GetMainColorByFilePath(picture).ToArgb());
         Assert.Equal(SkinParam.DEFAULTMAINCOLOR, ColorTool.GetMainColorByFilePath(picture + ".none"));
     }
 
@@ -102,6 +117,8 @@ public class SkinTests : IDisposable
     {
         Draw(Color.White, Color.Black, new Rectangle(0, 0, 100, 10));
         Assert.True(ColorTool.IsDarkColor(picture, 10));
+        using (OpenForReading(picture))
+            Assert.True(ColorTool.IsDarkColor(picture, 10));
         Assert.False(ColorTool.IsDarkColor(picture, 100));
         Assert.False(ColorTool.IsDarkColor(picture + ".none", 10));
         Assert.False(ColorTool.IsDarkColor(Color.FromArgb(230, 230, 230)));

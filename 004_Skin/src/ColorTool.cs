@@ -206,7 +206,8 @@ namespace Skin
             }
             else
             {
-                double H = h / 60;
+                // A hue of 360 is the same as 0.
+                double H = h % 360 / 60;
                 int I = ( int )Math.Floor( H );
 
                 double f = H - I;
@@ -294,9 +295,9 @@ namespace Skin
             {
                 List<GetColor> list = new List<GetColor>( );
 
-                FileStream fs = new FileStream( filePath, FileMode.Open );
-                Bitmap bitmap = ( Bitmap )Image.FromStream( fs );
-                fs.Close( );
+                Bitmap bitmap;
+                using ( FileStream fs = new FileStream( filePath, FileMode.Open, FileAccess.Read ) )
+                    bitmap = ( Bitmap )Image.FromStream( fs );
 
                 // Samples about 60 columns and 60 rows whatever the size: an 800 px wide picture
                 // gives a step of 13 and 62 columns.
@@ -339,6 +340,7 @@ namespace Skin
                             color.Count = color.Count + 1;
                     }
                 }
+                bitmap.Dispose( );
 
                 // Buckets are sorted by Count, largest first.
                 Tool.Reverser<GetColor> comparer = new Tool.Reverser<GetColor>( ( new GetColor( ) ).GetType( ), "Count", Tool.ReverserInfo.Direction.DESC );
@@ -365,9 +367,9 @@ namespace Skin
                 int darkCount = 0;
                 int lightCount = 0;
 
-                FileStream fs = new FileStream( path, FileMode.Open );
-                Bitmap bitmap = ( Bitmap )Image.FromStream( fs );
-                fs.Close( );
+                Bitmap bitmap;
+                using ( FileStream fs = new FileStream( path, FileMode.Open, FileAccess.Read ) )
+                    bitmap = ( Bitmap )Image.FromStream( fs );
 
                 // About 10 columns and 10 rows: a 500 px wide picture with a checkHeight of 20
                 // gives x = 0, 50 .. 450 and y = 0, 2 .. 18, which is 100 samples.
@@ -392,6 +394,7 @@ namespace Skin
                             lightCount++;
                     }
                 }
+                bitmap.Dispose( );
 
                 // A tie counts as light.
                 return ( darkCount > lightCount );

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Security;
 using System.Text;
 using Common;
 
@@ -87,11 +88,11 @@ namespace Skin
                 StringBuilder sb = new StringBuilder( );
 
                 sb.Append( "<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<Param>\r\n" );
-                sb.Append( "<Name>" + skin.Name + "</Name>\r\n" );
-                sb.Append( "<SkinID>" + skin.SkinID + "</SkinID>\r\n" );
-                sb.Append( "<SmallImage>" + skin.SmallImage + "</SmallImage>\r\n" );
+                sb.Append( "<Name>" + SecurityElement.Escape( skin.Name ) + "</Name>\r\n" );
+                sb.Append( "<SkinID>" + SecurityElement.Escape( skin.SkinID ) + "</SkinID>\r\n" );
+                sb.Append( "<SmallImage>" + SecurityElement.Escape( skin.SmallImage ) + "</SmallImage>\r\n" );
                 sb.Append( "<MainColor>" + Tool.ColorToString( skin.MainColor ) + "</MainColor>\r\n" );
-                sb.Append( "<BackgroundImage>" + skin.BackgroundImage + "</BackgroundImage>\r\n" );
+                sb.Append( "<BackgroundImage>" + SecurityElement.Escape( skin.BackgroundImage ) + "</BackgroundImage>\r\n" );
                 sb.Append( "</Param>" );
 
                 // The folder is created first because opening the file fails when its folder is
@@ -101,15 +102,15 @@ namespace Skin
 
                 // FileMode.Create replaces any existing config.xml.
                 FileStream fs = new FileStream( skin.SkinPath + "/config.xml", FileMode.Create, FileAccess.Write );
-                StreamWriter sw = new StreamWriter( fs );
-                sw.Write( sb.ToString( ) );
-                sw.Close( );
+                using ( StreamWriter sw = new StreamWriter( fs ) )
+                    sw.Write( sb.ToString( ) );
 
                 return true;
             }
             catch
             {
-                // Any failure while writing returns false instead of throwing.
+                // Any failure while writing returns false instead of throwing; the writer and
+                // the file are closed first.
                 return false;
             }
         }

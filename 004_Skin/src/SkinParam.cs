@@ -3,6 +3,7 @@ using System.Text;
 using System.Drawing;
 using System.Xml;
 using System.IO;
+using System.Security;
 
 namespace Skin
 {
@@ -294,9 +295,8 @@ namespace Skin
                 // folder even when parsing fails and defaults are used.
                 SkinPath = skinFilePath;
                 XmlDocument document = new XmlDocument();
-                FileStream stream = new FileStream(configPath, FileMode.Open);
-                document.Load(stream);
-                stream.Close();
+                using (FileStream stream = new FileStream(configPath, FileMode.Open, FileAccess.Read))
+                    document.Load(stream);
                 // Every element read below is required. A missing one makes SelectSingleNode
                 // return null and InnerText throws, so the catch applies the defaults while fields
                 // already read keep their new values.
@@ -390,11 +390,11 @@ namespace Skin
                 // The element names must match the names Load selects. The font and the derived
                 // colours are not written, because Load sets or computes them again.
                 writer.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<Param>\r\n");
-                writer.Append("<Name>" + this.Name + "</Name>\r\n");
-                writer.Append("<SkinID>" + this.SkinID + "</SkinID>\r\n");
-                writer.Append("<SmallImage>" + this.SmallImage + "</SmallImage>\r\n");
+                writer.Append("<Name>" + SecurityElement.Escape(this.Name) + "</Name>\r\n");
+                writer.Append("<SkinID>" + SecurityElement.Escape(this.SkinID) + "</SkinID>\r\n");
+                writer.Append("<SmallImage>" + SecurityElement.Escape(this.SmallImage) + "</SmallImage>\r\n");
                 writer.Append("<MainColor>" + Common.Tool.ColorToString(this.MainColor) + "</MainColor>\r\n");
-                writer.Append("<BackgroundImage>" + this.BackgroundImage + "</BackgroundImage>\r\n");
+                writer.Append("<BackgroundImage>" + SecurityElement.Escape(this.BackgroundImage) + "</BackgroundImage>\r\n");
                 writer.Append("</Param>");
                 //判断目录是否存在，以创建
                 if (!System.IO.Directory.Exists(this.SkinPath))
@@ -402,10 +402,10 @@ namespace Skin
                 //打开XML控制文件
 
                 FileStream stream = new FileStream(this.SkinPath + "/config.xml", FileMode.Create, FileAccess.Write);
-                // Closing the writer flushes the text and closes the underlying file stream.
-                StreamWriter XMLWriter = new StreamWriter(stream);
-                XMLWriter.Write(writer.ToString());
-                XMLWriter.Close();
+                // Disposing the writer, also when writing fails, flushes the text and closes the
+                // underlying file stream.
+                using (StreamWriter XMLWriter = new StreamWriter(stream))
+                    XMLWriter.Write(writer.ToString());
                 return true;
             }
             catch
