@@ -90,7 +90,7 @@ namespace DataBase
             string strSql = "delete from T_Novel where id=@id;";
             // True only when a row was actually deleted. An unknown id gives false rather than
             // throwing.
-            return Tool.Cint(SqliteHelper.ExecuteNonQuery(strSql, p)) > 0;
+            return SqliteHelper.ExecuteNonQuery(strSql, p) > 0;
         }
 
         /// <summary>
@@ -105,7 +105,7 @@ namespace DataBase
             p[0] = new SQLiteParameter("@name", name);
             p[1] = new SQLiteParameter("@id", id);
             string strSql = "update T_Novel set [name]=@name where id=@id";
-            return Tool.Cint(SqliteHelper.ExecuteNonQuery(strSql, p)) > 0;
+            return SqliteHelper.ExecuteNonQuery(strSql, p) > 0;
         }
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace DataBase
             p[0] = new SQLiteParameter("@lastReadPosition", lastReadPosition);
             p[1] = new SQLiteParameter("@id", id);
             string strSql = "update T_Novel set lastReadPosition=@lastReadPosition where id=@id";
-            return Tool.Cint(SqliteHelper.ExecuteNonQuery(strSql, p)) > 0;
+            return SqliteHelper.ExecuteNonQuery(strSql, p) > 0;
         }
 
         /// <summary>
@@ -136,7 +136,7 @@ namespace DataBase
             p[0] = new SQLiteParameter("@lastReadTime", DateTime.Now);
             p[1] = new SQLiteParameter("@id", id);
             string strSql = "update T_Novel set lastReadTime=@lastReadTime where id=@id";
-            return Tool.Cint(SqliteHelper.ExecuteNonQuery(strSql, p)) > 0;
+            return SqliteHelper.ExecuteNonQuery(strSql, p) > 0;
         }
 
         /// <summary>
@@ -151,7 +151,7 @@ namespace DataBase
             p[0] = new SQLiteParameter("@bookmark", bookmark);
             p[1] = new SQLiteParameter("@id", id);
             string strSql = "update T_Novel set bookmark=@bookmark where id=@id";
-            return Tool.Cint(SqliteHelper.ExecuteNonQuery(strSql, p)) > 0;
+            return SqliteHelper.ExecuteNonQuery(strSql, p) > 0;
         }
 
         /// <summary>
@@ -166,7 +166,7 @@ namespace DataBase
             p[0] = new SQLiteParameter("@novelClass", novelClass);
             p[1] = new SQLiteParameter("@id", id);
             string strSql = "update T_Novel set novelClass=@novelClass where id=@id";
-            return Tool.Cint(SqliteHelper.ExecuteNonQuery(strSql, p)) > 0;
+            return SqliteHelper.ExecuteNonQuery(strSql, p) > 0;
         }
     }
 
@@ -226,7 +226,7 @@ namespace DataBase
             // "all", so moved novels still appear in the unfiltered list. Both statements run as
             // one command on one connection.
             string strSql = "update T_Novel set novelClass=0 where novelClass=@id;delete from T_NovelClass where id=@id;";
-            return Tool.Cint(SqliteHelper.ExecuteNonQuery(strSql, p)) > 0;
+            return SqliteHelper.ExecuteNonQuery(strSql, p) > 0;
         }
 
         /// <summary>
@@ -241,7 +241,7 @@ namespace DataBase
             p[0] = new SQLiteParameter("@name", name);
             p[1] = new SQLiteParameter("@id", id);
             string strSql = "update T_NovelClass set [name]=@name where id=@id";
-            return Tool.Cint(SqliteHelper.ExecuteNonQuery(strSql, p)) > 0;
+            return SqliteHelper.ExecuteNonQuery(strSql, p) > 0;
         }
     }
 
@@ -319,7 +319,7 @@ namespace DataBase
             // this file come from DateTime.Now on the client, so the two kinds of time are
             // produced differently.
             string strSql = "update T_DownloadTask set fileName=@fileName,isFinished=@isfinish,downSpeed=@downSpeed,finishedtime=datetime('now', 'localtime') where id=@id";
-            return Tool.Cint(SqliteHelper.ExecuteNonQuery(strSql, p)) > 0;
+            return SqliteHelper.ExecuteNonQuery(strSql, p) > 0;
         }
 
         /// <summary>
@@ -334,7 +334,7 @@ namespace DataBase
             p[0] = new SQLiteParameter("@name", name);
             p[1] = new SQLiteParameter("@id", id);
             string strSql = "update T_DownloadTask set fileName=@name where id=@id";
-            return Tool.Cint(SqliteHelper.ExecuteNonQuery(strSql, p)) > 0;
+            return SqliteHelper.ExecuteNonQuery(strSql, p) > 0;
         }
 
         public static bool UpdateSize(int id ,long size)
@@ -343,7 +343,7 @@ namespace DataBase
             p[0] = new SQLiteParameter("@size", size);
             p[1] = new SQLiteParameter("@id", id);
             string strSql = "update T_DownloadTask set size=@size where id=@id";
-            return Tool.Cint(SqliteHelper.ExecuteNonQuery(strSql, p)) > 0;
+            return SqliteHelper.ExecuteNonQuery(strSql, p) > 0;
         }
 
         /// <summary>
@@ -362,7 +362,7 @@ namespace DataBase
             p[1] = new SQLiteParameter("@id", id);
             p[2] = new SQLiteParameter("@downSpeed", downSpeed);
             string strSql = "update T_DownloadTask set percent=@percent,downSpeed=@downSpeed where id=@id";
-            return Tool.Cint(SqliteHelper.ExecuteNonQuery(strSql, p)) > 0;
+            return SqliteHelper.ExecuteNonQuery(strSql, p) > 0;
         }
 
         public bool ToDustbin(int id,bool b)
@@ -373,7 +373,7 @@ namespace DataBase
             // b set to true moves the task to the recycle bin and false restores it. The row
             // itself is kept; Del removes it.
             string strSql = "update T_DownloadTask set IsDeleted=@b where id=@id";
-            return Tool.Cint(SqliteHelper.ExecuteNonQuery(strSql, p)) > 0;
+            return SqliteHelper.ExecuteNonQuery(strSql, p) > 0;
         }
 
         public static bool DownloadAgain(int id)
@@ -383,7 +383,7 @@ namespace DataBase
             // Only the finished flag, finishedTime and the recycle-bin flag are reset. percent,
             // downSpeed, fileName and size keep their old values until the task next writes them.
             string strSql = "update T_DownloadTask set isFinished=0,finishedTime=null,IsDeleted=0 where id=@id";
-            return Tool.Cint(SqliteHelper.ExecuteNonQuery(strSql, p)) > 0;
+            return SqliteHelper.ExecuteNonQuery(strSql, p) > 0;
         }
 
         /// <summary>
@@ -396,7 +396,7 @@ namespace DataBase
             SQLiteParameter[] p = new SQLiteParameter[1];
             p[0] = new SQLiteParameter("@id", id);
             string strSql = "delete from T_DownloadTask where id=@id";
-            return Tool.Cint(SqliteHelper.ExecuteNonQuery(strSql, p)) > 0;
+            return SqliteHelper.ExecuteNonQuery(strSql, p) > 0;
         }
 
     }
@@ -506,8 +506,7 @@ namespace DataBase
                 PrepareCommand(cmd, conn, cmdText, p);
                 // CommandBehavior.CloseConnection ties the connection's lifetime to the reader.
                 // The caller must close or dispose the reader, or the connection stays open.
-                SQLiteDataReader rdr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
-                return rdr;
+                return cmd.ExecuteReader(CommandBehavior.CloseConnection);
             }
             catch
             {
