@@ -266,7 +266,7 @@ namespace Skin
         /// <summary>
         /// A colour bucket holding the first sampled colour and how many samples fell within it.
         /// </summary>
-        class GetColor
+        class ColorCount
         {
             private Color color;
 
@@ -293,7 +293,7 @@ namespace Skin
         {
             if ( File.Exists( filePath ) )
             {
-                List<GetColor> list = new List<GetColor>( );
+                List<ColorCount> list = new List<ColorCount>( );
 
                 Bitmap bitmap;
                 using ( FileStream fs = new FileStream( filePath, FileMode.Open, FileAccess.Read ) )
@@ -326,11 +326,11 @@ namespace Skin
 
                         // A sample joins the first bucket whose colour is within 9 on every
                         // channel, and the bucket keeps the colour of its first sample.
-                        GetColor color = list.Find( delegate( GetColor c )
+                        ColorCount color = list.Find( delegate( ColorCount c )
                         { return ( Math.Abs( c.Color.R - clr.R ) < 10 && Math.Abs( c.Color.G - clr.G ) < 10 && Math.Abs( c.Color.B - clr.B ) < 10 ); } );
                         if ( color == null )
                         {
-                            color = new GetColor( );
+                            color = new ColorCount( );
 
                             color.Color = clr;
                             color.Count = 1;
@@ -343,7 +343,7 @@ namespace Skin
                 bitmap.Dispose( );
 
                 // Buckets are sorted by Count, largest first.
-                Tool.Reverser<GetColor> comparer = new Tool.Reverser<GetColor>( ( new GetColor( ) ).GetType( ), "Count", Tool.ReverserInfo.Direction.DESC );
+                Tool.Reverser<ColorCount> comparer = new Tool.Reverser<ColorCount>( typeof( ColorCount ), "Count", Tool.ReverserInfo.Direction.DESC );
                 list.Sort( comparer );
 
                 // The most frequent bucket is returned.
