@@ -1,4 +1,3 @@
-#define UNICODE 
 using System;
 using System.Data;
 using DataBase;
